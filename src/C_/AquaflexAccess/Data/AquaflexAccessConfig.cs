@@ -1,0 +1,20 @@
+using System.Data;
+using System.Data.OleDb;
+using Velsavel.Data.Types;
+using Velsavel.Data.Enumerations;
+using System.Net.Sockets;
+using NETMDBUtility;
+using System.Net.Configuration;
+
+namespace Velsavel.Windows.Aquaflex
+{
+public class AquaflexAccessConfig : DatabaseDataSet.tblLocationConfigRow
+{
+    public AquaflexAccessConfig(System.Data.DataRowBuilder rb)
+        : base(rb)
+    {
+
+    }
+}
+
+}
