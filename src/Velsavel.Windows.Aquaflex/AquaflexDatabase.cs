@@ -14,8 +14,6 @@ using System.Data.Common;
 
 namespace Velsavel.Windows.Aquaflex
 {
-    public delegate void AquaflexDatabaseFilePathChanged(AquaflexDatabase sender, string OldFilePath, string newFilePath);
-    public delegate void AquaflexDatabaseSensorChanged(AquaflexDatabase sender, List<ManagementTableBase> profile);
 
    
 
@@ -531,6 +529,8 @@ namespace Velsavel.Windows.Aquaflex
             }
             catch(Exception e) { throw e; }
             tableAdapter.Dispose();
+            if (OnAquaflexDatabaseSensorConfigChanged != null)
+                OnAquaflexDatabaseSensorConfigChanged(row.SENSOR_ID);
             return row;
         }
 
@@ -868,6 +868,8 @@ namespace Velsavel.Windows.Aquaflex
             configAdapter.Dispose();
             tableAdapter.Dispose();
 
+            if (OnAquaflexDatabaseSensorDataChanged != null)
+                OnAquaflexDatabaseSensorDataChanged(cfg.SENSOR_ID);
             return success;
         }
 

@@ -3,8 +3,6 @@ using System.Data.OleDb;
 using Velsavel.Data.Types;
 using Velsavel.Data.Enumerations;
 using System.Net.Sockets;
-using NETMDBUtility;
-using System.Net.Configuration;
 
 namespace Velsavel.Windows.Aquaflex
 {
