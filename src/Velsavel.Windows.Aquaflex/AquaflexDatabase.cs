@@ -117,6 +117,8 @@ namespace Velsavel.Windows.Aquaflex
                                     break;
                                 case 12:
                                 case 13:
+                                case 22:
+                                case 23:
                                     profile.TypeOfSensor = "raingauge";
                                     break;
 
@@ -434,10 +436,13 @@ namespace Velsavel.Windows.Aquaflex
             DatabaseDataSet.tblLocationConfigDataTable dataTable = new DatabaseDataSet.tblLocationConfigDataTable();
             Velsavel.Windows.Aquaflex.DatabaseDataSetTableAdapters.tblLocationConfigTableAdapter tableAdapter = new DatabaseDataSetTableAdapters.tblLocationConfigTableAdapter();
 
+            int type, meterid;
+            GetAquaflexDatabaseSensorTypeAndMeterId(SensorType, out type, out meterid);
             tableAdapter.Connection = CreateConnection(_dbPath);
-            OleDbCommand ocmd = new OleDbCommand("SELECT * FROM tblLocationConfig WHERE (SENSOR_ID = ? AND [Type] = ?)", tableAdapter.Connection);
+            OleDbCommand ocmd = new OleDbCommand("SELECT * FROM tblLocationConfig WHERE (SENSOR_ID = ? AND [Type] = ? AND METER_ID = ?)", tableAdapter.Connection);
             ocmd.Parameters.Add(new OleDbParameter("SENSOR_ID", SensorId));
-            ocmd.Parameters.Add(new OleDbParameter("Type", (int)SensorType));
+            ocmd.Parameters.Add(new OleDbParameter("Type", type));
+            ocmd.Parameters.Add(new OleDbParameter("METER_ID", meterid));
             tableAdapter.Adapter.SelectCommand = ocmd;
             tableAdapter.Adapter.Fill(dataTable);
 
@@ -521,7 +526,7 @@ namespace Velsavel.Windows.Aquaflex
                 if (row.LOCATION_ID < 0) //new row
                 {
                     tableAdapter.Fill(dataTable);
-                    row = dataTable.AsEnumerable().Where(row1 => row1.SENSOR_ID == Config.SENSOR_ID).FirstOrDefault();
+                    row = dataTable.AsEnumerable().Where(row1 => row1.SENSOR_ID == Config.SENSOR_ID).OrderByDescending(row1 => row1.LOCATION_ID).FirstOrDefault();
                     //set the returnable configration row to one that was fetched after the update so that correct keys are present
                     if (row == null)
                         throw new Exception("Config was not added to database");
@@ -597,12 +602,12 @@ namespace Velsavel.Windows.Aquaflex
                     {
                         LOCATION_ID = (int)r["LOCATION_ID"],
                         DATE_TIME = (DateTime)r["DATE_TIME"],
-                        SENSOR_ID = (int?)r["SENSOR_ID"],
-                        MOISTURE_RAW = (double?)r["MOISTURE_RAW"],
-                        CONDUCTIVITY = (double?)r["CONDUCTIVITY"],
-                        TEMPERATURE_RAW = (double?)r["TEMPERATURE_RAW"],
-                        VERSION = (Int16?)r["VERSION"],
-                        CONNECTION = (Int16?)r["CONNECTION"]
+                        SENSOR_ID = r["SENSOR_ID"] as int?,
+                        MOISTURE_RAW = r["MOISTURE_RAW"] as double?,
+                        CONDUCTIVITY = r["CONDUCTIVITY"] as double?,
+                        TEMPERATURE_RAW = r["TEMPERATURE_RAW"] as double?,
+                        VERSION = r["VERSION"] as Int16?,
+                        CONNECTION = r["CONNECTION"] as Int16?
                     });
                 }
             }
@@ -646,7 +651,7 @@ namespace Velsavel.Windows.Aquaflex
                     {
                         while (r.Read())
                         {
-                            double raw = (double)r["MOISTURE_RAW"];
+                            double raw = r["MOISTURE_RAW"] as double? ?? 0;
                             if (raw != 0)
                             {
                                 DateTime dt = (DateTime)r["DATE_TIME"];
@@ -853,7 +858,7 @@ namespace Velsavel.Windows.Aquaflex
                 }
                 catch (Exception e)
                 {
-  
+                    success = false;
                     LastErrorMessage = string.Format("Data insert error for UID {0} at {1}, message: {2}", cfg.SENSOR_ID.ToString(), row.DATE_TIME.ToString(), e.Message);
                     AquaflexDatabase.DebugTrace.WriteLine(string.Format("Data insert error for UID {0} at {1}, message: {2}", cfg.SENSOR_ID.ToString(), row.DATE_TIME.ToString(), e.Message));
                 }

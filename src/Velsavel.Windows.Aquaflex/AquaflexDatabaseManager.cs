@@ -167,7 +167,7 @@ namespace Velsavel.Windows.Aquaflex
                     case NETMdbColType.TEXT: return typeof(string);
                     case NETMdbColType.MONEY: return typeof(decimal);
                     case NETMdbColType.NUMERIC: return typeof(decimal);
-                    case NETMdbColType.LONGBINARY: return typeof(long);
+                    case NETMdbColType.LONGBINARY: return typeof(Byte[]);
                     case NETMdbColType.REPID: return typeof(Guid);
                     case NETMdbColType.MEMO: return typeof(string);
                     default: return typeof(string);
@@ -181,6 +181,10 @@ namespace Velsavel.Windows.Aquaflex
                 var sysType = SystemType;
                 if (sysType == typeof(bool))
                     return value == "1";
+                if (sysType == typeof(Byte[]))
+                    return Encoding.Latin1.GetBytes(value);
+                if (sysType == typeof(Guid))
+                    return Guid.Parse(value);
                 return Convert.ChangeType(value, sysType);
             }
 
@@ -195,6 +199,7 @@ namespace Velsavel.Windows.Aquaflex
                     case NETMdbColType.DOUBLE:
                     case NETMdbColType.DATETIME:
                     case NETMdbColType.MEMO:
+                    case NETMdbColType.REPID:
                         return true;
                     default:
                         return false;
@@ -467,6 +472,13 @@ namespace Velsavel.Windows.Aquaflex
                 if (expr.Left.NodeType == System.Linq.Expressions.ExpressionType.MemberAccess)
                 {
                     string item = expr.Left.ToString();
+                    var ix = item.IndexOf('.');
+                    item = item.Substring(ix + 1);
+                    list.Add(item);
+                }
+                if (expr.Right.NodeType == System.Linq.Expressions.ExpressionType.MemberAccess)
+                {
+                    string item = expr.Right.ToString();
                     var ix = item.IndexOf('.');
                     item = item.Substring(ix + 1);
                     list.Add(item);

@@ -1,10 +1,12 @@
 // Stand-in for NETMdbTools, the .NET wrapper of the mdbtools library that reads Access database files. It
 // reads, read-only through Microsoft.Data.Sqlite, the SQLite file that the System.Data.OleDb stand-in keeps
 // an Access database in, and gives values as mdbtools gives them: as text, empty for NULL, "1" or "0" for a
-// BIT, numbers and dates in the current culture (a DATETIME kept as a date number comes back as that date).
+// BIT, numbers and dates in the current culture (a DATETIME kept as a date number comes back as that date),
+// an OLE object (LONGBINARY) as its bytes, one character a byte.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Microsoft.Data.Sqlite;
 
 namespace NETMdbTools
@@ -133,6 +135,7 @@ namespace NETMdbTools
             {
                 case NETMdbColType.BOOLEAN: return new NETMdbValue(Convert.ToBoolean(value) ? "1" : "0");
                 case NETMdbColType.DATETIME: return new NETMdbValue(DateTime.FromOADate(Convert.ToDouble(value)).ToString());
+                case NETMdbColType.LONGBINARY: return new NETMdbValue(Encoding.Latin1.GetString((byte[])value));
                 default: return new NETMdbValue(Convert.ToString(value));
             }
         }
@@ -158,6 +161,8 @@ namespace NETMdbTools
                 case "DOUBLE": _type = NETMdbColType.DOUBLE; break;
                 case "DATETIME": _type = NETMdbColType.DATETIME; break;
                 case "BIT": _type = NETMdbColType.BOOLEAN; break;
+                case "LONGBINARY": _type = NETMdbColType.LONGBINARY; break;
+                case "GUID": _type = NETMdbColType.REPID; break;
                 default: _type = NETMdbColType.TEXT; break;
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.OleDb;
 using System.Linq;
 using Xunit;
 using static Velsavel.Windows.Aquaflex.Tests.TestDatabase;
@@ -46,9 +47,38 @@ namespace Velsavel.Windows.Aquaflex.Tests
                 Assert.Equal((rain.LOCATION_ID, 1500, 2, 15, Start), (rainRow.LOCATION_ID.Value, rainRow.MOISTURE_RAW.Value, rainRow.CONDUCTIVITY.Value, rainRow.TEMPERATURE_RAW.Value, rainRow.DATE_TIME.Value));
                 Assert.Single(connection.Limit<tblLocationData>(q => q.SENSOR_ID == 1001, 1));
                 Assert.Equal(610, connection.FirstOrDefault<tblLocationData>(q => q.MOISTURE_RAW > 605 && q.SENSOR_ID == 1001).MOISTURE_RAW);
+                Assert.Equal(610, connection.FirstOrDefault<tblLocationData>(q => q.MOISTURE_RAW > 605 && 1001 == q.SENSOR_ID).MOISTURE_RAW);
                 Assert.Null(connection.FirstOrDefault<tblLocationData>(q => q.SENSOR_ID == 5));
                 Assert.Equal(3, connection.Count<tblLocationData>());
             }
+        }
+
+        [Fact]
+        public void Select_reads_OLE_object_and_replication_id_columns()
+        {
+            Guid uid = Guid.NewGuid();
+            using (OleDbConnection connection = AquaflexDatabase.OpenConnection(_db.Path))
+            {
+                new OleDbCommand("CREATE TABLE tblPicture (PICTURE LONGBINARY, UID GUID)", connection).ExecuteNonQuery();
+                new OleDbCommand("INSERT INTO tblPicture VALUES (X'01FF', '" + uid.ToString("B").ToUpperInvariant() + "'), (NULL, NULL)", connection).ExecuteNonQuery();
+            }
+
+            using (AquaflexDatabaseConnection connection = new AquaflexDatabaseManager(_db.Path).OpenConnection())
+            {
+                List<tblPicture> rows = connection.Select<tblPicture>();
+
+                Assert.Equal(new[] { new byte[] { 1, 255 }, new byte[0] }, rows.Select(r => r.PICTURE));
+                Assert.Equal(new Guid?[] { uid, null }, rows.Select(r => r.UID));
+            }
+        }
+
+        /// <summary>
+        /// A caller's class for the rows of a table with an OLE object and a replication id.
+        /// </summary>
+        public class tblPicture
+        {
+            public byte[] PICTURE { get; set; }
+            public Guid? UID { get; set; }
         }
 
         /// <summary>

@@ -24,15 +24,16 @@ namespace Velsavel.Windows.Aquaflex.Tests
             _db.AddSensor(1002, AquaflexDatabaseSensorType.RainGaugeInput1);
             _db.AddSensor(1003, AquaflexDatabaseSensorType.Hydrologger);
             _db.AddSensor(1004, (AquaflexDatabaseSensorType)3);
+            _db.AddSensor(1006, AquaflexDatabaseSensorType.RainGaugeInput3);
             using (OleDbConnection connection = AquaflexDatabase.OpenConnection(_db.Path))
                 new OleDbCommand("INSERT INTO tblLocationConfig (LOCATION_NAME, SENSOR_ID, [Type]) VALUES ('No meter', 1005, 1)", connection).ExecuteNonQuery();
 
             List<SensorProfile> profiles = Database.GetSensorProfiles();
 
-            Assert.Equal(new[] { "1001", "100212", "10031415" }, profiles.Select(p => p.Uid));
-            Assert.Equal(new[] { typeof(AquaflexData), typeof(DepthData), typeof(DepthData) }, profiles.Select(p => p.GetDataType()));
-            Assert.Equal(new[] { "", "raingauge", "" }, profiles.Select(p => p.DataTypeTag));
-            Assert.Equal(new[] { null, "raingauge", "welldepth" }, profiles.Select(p => p.TypeOfSensor));
+            Assert.Equal(new[] { "1001", "100212", "10031415", "100622" }, profiles.Select(p => p.Uid));
+            Assert.Equal(new[] { typeof(AquaflexData), typeof(DepthData), typeof(DepthData), typeof(DepthData) }, profiles.Select(p => p.GetDataType()));
+            Assert.Equal(new[] { "", "raingauge", "", "raingauge" }, profiles.Select(p => p.DataTypeTag));
+            Assert.Equal(new[] { null, "raingauge", "welldepth", "raingauge" }, profiles.Select(p => p.TypeOfSensor));
             Assert.Equal((soil.LOCATION_ID, "Sensor 1001"), (profiles[0].ConfigId, profiles[0].Name));
         }
 
@@ -110,11 +111,14 @@ namespace Velsavel.Windows.Aquaflex.Tests
         {
             DatabaseDataSet.tblLocationConfigRow soil = _db.AddSensor(1001);
             DatabaseDataSet.tblLocationConfigRow rain = _db.AddSensor(1002, AquaflexDatabaseSensorType.RainGaugeInput1);
+            DatabaseDataSet.tblLocationConfigRow battery = _db.AddSensor(1003, AquaflexDatabaseSensorType.BatteryVoltage);
+            DatabaseDataSet.tblLocationConfigRow hydrologger = _db.AddSensor(1003, AquaflexDatabaseSensorType.Hydrologger);
 
-            Assert.Equal(new[] { soil.LOCATION_ID, rain.LOCATION_ID }, Database.GetSensorConfigs().Select(c => c.LOCATION_ID));
+            Assert.Equal(new[] { soil.LOCATION_ID, rain.LOCATION_ID, battery.LOCATION_ID, hydrologger.LOCATION_ID }, Database.GetSensorConfigs().Select(c => c.LOCATION_ID));
             Assert.Equal(rain.LOCATION_ID, Assert.Single(Database.GetSensorConfigs(1002)).LOCATION_ID);
             Assert.Equal(rain.LOCATION_ID, Database.GetSensorConfig(1002, AquaflexDatabaseSensorType.RainGaugeInput1).LOCATION_ID);
             Assert.Null(Database.GetSensorConfig(1002, AquaflexDatabaseSensorType.Aquaflex));
+            Assert.Equal(hydrologger.LOCATION_ID, Database.GetSensorConfig(1003, AquaflexDatabaseSensorType.Hydrologger).LOCATION_ID);
             Assert.Equal(soil.LOCATION_ID, Database.GetSensorConfig("Sensor 1001").LOCATION_ID);
         }
 
@@ -160,6 +164,17 @@ namespace Velsavel.Windows.Aquaflex.Tests
         }
 
         [Fact]
+        public void WriteSensorConfig_gives_back_the_new_row_of_a_sensor_that_has_another_configuration()
+        {
+            DatabaseDataSet.tblLocationConfigRow first = _db.AddSensor(1002, AquaflexDatabaseSensorType.RainGaugeInput1);
+            DatabaseDataSet.tblLocationConfigRow second = _db.AddSensor(1002, AquaflexDatabaseSensorType.RainGaugeInput2);
+
+            Assert.Equal(Database.GetSensorConfigs().Last().LOCATION_ID, second.LOCATION_ID);
+            Assert.NotEqual(first.LOCATION_ID, second.LOCATION_ID);
+            Assert.Equal(13, second.Type);
+        }
+
+        [Fact]
         public void WriteSensorConfig_refuses_a_sensor_id_that_differs_from_the_stored_one()
         {
             DatabaseDataSet.tblLocationConfigRow stored = _db.AddSensor(1001);
@@ -199,6 +214,27 @@ namespace Velsavel.Windows.Aquaflex.Tests
             Assert.Equal((40, 0), (last40.Count, last40[39].MOISTURE_RAW));
             Assert.Equal((Start.AddHours(41), 42), (lastPositive.DATE_TIME, lastPositive.MOISTURE_RAW));
             Assert.Equal((soil.LOCATION_ID, 1001, Start, 1.0, (short)4), (fromRow.LOCATION_ID, fromRow.SENSOR_ID.Value, fromRow.DATE_TIME, fromRow.MOISTURE_RAW.Value, fromRow.VERSION.Value));
+        }
+
+        [Fact]
+        public void Records_with_null_values_are_read_with_those_values_null()
+        {
+            DatabaseDataSet.tblLocationConfigRow soil = _db.AddSensor(1001);
+            Assert.True(Database.InsertSensorData(new[]
+            {
+                new AquaflexAccessData { LOCATION_ID = soil.LOCATION_ID, DATE_TIME = Start },
+                new AquaflexAccessData { LOCATION_ID = soil.LOCATION_ID, DATE_TIME = Start.AddHours(1), SENSOR_ID = 1001 }
+            }));
+
+            List<AquaflexAccessData> span = Database.GetSensorDataAsClass(soil.LOCATION_ID, Start, Start.AddHours(1)).ToList();
+            List<AquaflexAccessData> last40 = Database.GetSensorDataLast40(soil.LOCATION_ID).ToList();
+            AquaflexAccessData fromRow = AquaflexAccessData.FromtblLocationDataRow(Assert.Single(Database.GetSensorData(1001)));
+
+            Assert.Equal(new int?[] { null, 1001 }, span.Select(r => r.SENSOR_ID));
+            Assert.Equal(2, last40.Count);
+            Assert.All(span.Concat(last40).Append(fromRow), r => Assert.Equal(new object[5], new object[] { r.MOISTURE_RAW, r.CONDUCTIVITY, r.TEMPERATURE_RAW, r.VERSION, r.CONNECTION }));
+            Assert.Equal(2, Database.ListSensorRecords(_db.Profile(soil)).Count);
+            Assert.Null(Database.GetSensorDataLastPositiveReading(soil.LOCATION_ID));
         }
 
         [Fact]
@@ -257,15 +293,17 @@ namespace Velsavel.Windows.Aquaflex.Tests
         }
 
         [Fact]
-        public void AddSensorData_keeps_the_message_of_a_row_it_could_not_store()
+        public void AddSensorData_keeps_the_message_of_a_row_it_could_not_store_and_stores_the_others()
         {
             DatabaseDataSet.tblLocationConfigRow soil = _db.AddSensor(1001);
             DatabaseDataSet.tblLocationDataRow row = Database.CreateDataRow(soil.LOCATION_ID);
             row.DATE_TIME = Start;
+            DatabaseDataSet.tblLocationDataRow stored = Database.CreateDataRows(soil.LOCATION_ID, _db.Profile(soil),
+                new[] { new AquaflexData { Timestamp = SensorData.ToUtcTimestamp(Start.AddHours(1)), Corner = 600 } }).Single();
 
-            Assert.True(Database.AddSensorData(soil, row));
+            Assert.False(Database.AddSensorData(soil, new[] { row, stored }));
             Assert.StartsWith("Data insert error for UID 1001", Database.LastErrorMessage);
-            Assert.Empty(Database.GetSensorData(1001));
+            Assert.Equal(Start.AddHours(1), Assert.Single(Database.GetSensorData(1001)).DATE_TIME);
         }
 
         [Fact]

@@ -12,6 +12,8 @@ namespace Velsavel.Windows.Aquaflex.Tests
         [Theory]
         [InlineData(2, 0, typeof(DepthData), 1.5)]
         [InlineData(12, 0, typeof(DepthData), 1.5)]
+        [InlineData(22, 0, typeof(DepthData), 1.5)]
+        [InlineData(23, 0, typeof(DepthData), 1.5)]
         [InlineData(14, 15, typeof(DepthData), 1.5)]
         [InlineData(14, 17, typeof(DepthData), 1500)]
         [InlineData(14, 16, typeof(VoltageData), 1500)]

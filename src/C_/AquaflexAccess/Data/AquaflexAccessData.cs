@@ -107,6 +107,8 @@ public class AquaflexAccessData
                     // External sensors
                 case 12:
                 case 13:
+                case 22:
+                case 23:
 
                     return new DepthData
                     {
@@ -197,12 +199,12 @@ public class AquaflexAccessData
             {
                 LOCATION_ID = (int)reader["LOCATION_ID"],
                 DATE_TIME = (DateTime)reader["DATE_TIME"],
-                SENSOR_ID = (int?)reader["SENSOR_ID"],
-                MOISTURE_RAW = (double?)reader["MOISTURE_RAW"],
-                CONDUCTIVITY = (double?)reader["CONDUCTIVITY"],
-                TEMPERATURE_RAW = (double?)reader["TEMPERATURE_RAW"],
-                CONNECTION = (short?)reader["CONNECTION"],
-                VERSION = (short?)(reader.FieldCount > 7 ? reader["VERSION"] : null)
+                SENSOR_ID = reader["SENSOR_ID"] as int?,
+                MOISTURE_RAW = reader["MOISTURE_RAW"] as double?,
+                CONDUCTIVITY = reader["CONDUCTIVITY"] as double?,
+                TEMPERATURE_RAW = reader["TEMPERATURE_RAW"] as double?,
+                CONNECTION = reader["CONNECTION"] as short?,
+                VERSION = (reader.FieldCount > 7 ? reader["VERSION"] : null) as short?
             };
 
             return d;
@@ -215,14 +217,14 @@ public class AquaflexAccessData
             var d = new AquaflexAccessData()
             {
                 LOCATION_ID = Row.LOCATION_ID,
-                SENSOR_ID = Row.SENSOR_ID,
+                SENSOR_ID = Row.IsNull("SENSOR_ID") ? null : Row.SENSOR_ID,
                 DATE_TIME = Row.DATE_TIME,
 
-                VERSION = Row.VERSION,
-                MOISTURE_RAW =Row.MOISTURE_RAW,
-                TEMPERATURE_RAW = Row.TEMPERATURE_RAW,
-                CONDUCTIVITY =Row.CONDUCTIVITY,
-                CONNECTION = Row.CONNECTION
+                VERSION = Row.IsNull("VERSION") ? null : Row.VERSION,
+                MOISTURE_RAW = Row.IsNull("MOISTURE_RAW") ? null : Row.MOISTURE_RAW,
+                TEMPERATURE_RAW = Row.IsNull("TEMPERATURE_RAW") ? null : Row.TEMPERATURE_RAW,
+                CONDUCTIVITY = Row.IsNull("CONDUCTIVITY") ? null : Row.CONDUCTIVITY,
+                CONNECTION = Row.IsNull("CONNECTION") ? null : Row.CONNECTION
             };
 
             return d;
