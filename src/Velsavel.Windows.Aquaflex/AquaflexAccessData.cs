@@ -18,7 +18,7 @@ public class AquaflexAccessData
         public short? CONNECTION{ get; set; }
         public ISensorData ToSensorData(int type, int meterid, int profileId)
         {
-            var n = SensorData.ToUtcTimestamp(this.DATE_TIME);
+            var timestamp = SensorData.ToUtcTimestamp(this.DATE_TIME);
 
             switch (type)
             {
@@ -27,7 +27,7 @@ public class AquaflexAccessData
                     var aq = new AquaflexData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Moisture = (CONNECTION ?? 0) / 100.00,
                         Corner = MOISTURE_RAW ?? 0,
                         Level = CONDUCTIVITY ?? 0,
@@ -44,7 +44,7 @@ public class AquaflexAccessData
                     return new TemperatureData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -55,7 +55,7 @@ public class AquaflexAccessData
                     return new VolumeData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -66,7 +66,7 @@ public class AquaflexAccessData
                     return new DigitalActiveTimeData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -76,7 +76,7 @@ public class AquaflexAccessData
                     return new TemperatureData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -87,7 +87,7 @@ public class AquaflexAccessData
                     return new DigitalActiveTimeData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -98,7 +98,7 @@ public class AquaflexAccessData
                     return new DepthData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
 
                         Value = (MOISTURE_RAW ?? 0) / 1000.00
                     };
@@ -113,7 +113,7 @@ public class AquaflexAccessData
                     return new DepthData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = (MOISTURE_RAW ?? 0) / 1000.00
                     };
 
@@ -127,7 +127,7 @@ public class AquaflexAccessData
                             return new DepthData
                             {
                                 SensorId = profileId,
-                                Timestamp = n,
+                                Timestamp = timestamp,
                                 Value = (MOISTURE_RAW ?? 0) / 1000.00
                             };
 
@@ -136,7 +136,7 @@ public class AquaflexAccessData
                             return new VoltageData
                             {
                                 SensorId = profileId,
-                                Timestamp = n,
+                                Timestamp = timestamp,
                                 Value = MOISTURE_RAW ?? 0
                             };
 
@@ -145,7 +145,7 @@ public class AquaflexAccessData
                             return new DepthData
                             {
                                 SensorId = profileId,
-                                Timestamp = n,
+                                Timestamp = timestamp,
                                 Value = MOISTURE_RAW ?? 0
                             };
 
@@ -153,7 +153,7 @@ public class AquaflexAccessData
                             return new AnalogData
                             {
                                 SensorId = profileId,
-                                Timestamp = n,
+                                Timestamp = timestamp,
                                 Value = MOISTURE_RAW ?? 0
                             };
                     }
@@ -165,7 +165,7 @@ public class AquaflexAccessData
                     return new VolumeData
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
 
@@ -178,7 +178,7 @@ public class AquaflexAccessData
                     return new DigitalActiveTimeData()
                     {
                         SensorId = profileId,
-                        Timestamp = n,
+                        Timestamp = timestamp,
                         Value = MOISTURE_RAW ?? 0
                     };
                 default:break;

@@ -30,9 +30,9 @@ namespace Velsavel.Windows.Aquaflex
         {
             get
             {
-                foreach (System.Diagnostics.TraceListener listner in System.Diagnostics.Trace.Listeners)
+                foreach (System.Diagnostics.TraceListener listener in System.Diagnostics.Trace.Listeners)
                 {
-                    if (listner.GetType().Name == "DebugTraceListener") return listner;
+                    if (listener.GetType().Name == "DebugTraceListener") return listener;
                 }
                 return new AquaflexDatabaseDefaultTrace();
             }

@@ -9,7 +9,7 @@ namespace Velsavel.Windows.Aquaflex
 {
     internal class AssemblyResolverAquaflexDatabase
     {
-        public static void HandleUnresovledAssemblies()
+        public static void HandleUnresolvedAssemblies()
         {
             AppDomain.CurrentDomain.AssemblyResolve += currentDomain_AssemblyResolve;
         }
@@ -42,7 +42,7 @@ namespace Velsavel.Windows.Aquaflex
 
         static AquaflexDatabaseManager()
         {
-            AssemblyResolverAquaflexDatabase.HandleUnresovledAssemblies();
+            AssemblyResolverAquaflexDatabase.HandleUnresolvedAssemblies();
         }
 
         public AquaflexDatabaseManager(string connectionString)
@@ -384,9 +384,9 @@ namespace Velsavel.Windows.Aquaflex
 
             // Compile the table's columns that were used within the predicate
             var tableColumns = new List<DatabaseColumn>();
-            foreach (var properyName in classProperties)
+            foreach (var propertyName in classProperties)
             {
-                var column = tableInfo.Columns.FirstOrDefault(q => q.Name == properyName);
+                var column = tableInfo.Columns.FirstOrDefault(q => q.Name == propertyName);
                 if (column != null)
                 {
                     tableColumns.Add(column);
