@@ -2,7 +2,6 @@ using System.Data;
 using System.Data.OleDb;
 using Velsavel.Data.Types;
 using Velsavel.Data.Enumerations;
-using System.Net.Sockets;
 
 namespace Velsavel.Windows.Aquaflex
 {

@@ -402,7 +402,7 @@ namespace Velsavel.Windows.Aquaflex
             try { tableAdapter.Fill(dataTable); }
             catch (Exception ex) { throw ex; }
 
-            List<DatabaseDataSet.tblLocationConfigRow> list = dataTable.AsEnumerable().Select(r => (DatabaseDataSet.tblLocationConfigRow)r).ToList();
+            List<DatabaseDataSet.tblLocationConfigRow> list = dataTable.ToList();
 
 
             tableAdapter.Connection.Close();
@@ -970,9 +970,7 @@ namespace Velsavel.Windows.Aquaflex
         /// <returns></returns>
         public static int SensorIdFromStationNumberAndType(int networkCode, int stationNumber)
         {
-            int sensorId = stationNumber;
-            sensorId = networkCode * 100 + sensorId;
-            return sensorId;
+            return networkCode * 100 + stationNumber;
         }
 
         public static AquaflexDatabaseSensorType AquaflexDatabaseSensorTypeFromStationChannelType(int channelType)
@@ -1005,7 +1003,7 @@ namespace Velsavel.Windows.Aquaflex
 
         public static string ConstructSensorUid(int sensorid, int afType, int meterId)
         {
-            return string.Empty + sensorid.ToString("D6") + afType.ToString("D2") + (meterId > 0 ? meterId.ToString("D2") : "");
+            return sensorid.ToString("D6") + afType.ToString("D2") + (meterId > 0 ? meterId.ToString("D2") : "");
         }
 
         public static AquaflexDatabaseSensorType GetAquaflexDatabaseSensorType(int type, int meterid)
@@ -1018,7 +1016,6 @@ namespace Velsavel.Windows.Aquaflex
 
         public static void GetAquaflexDatabaseSensorTypeAndMeterId(AquaflexDatabaseSensorType sensorType, out int type, out int meterid)
         {
-            type = 0;
             meterid = 0;
             int id = (int)sensorType;
             type = id;
@@ -1072,7 +1069,7 @@ namespace Velsavel.Windows.Aquaflex
                 case AquaflexDatabaseSensorType.SonTekStage: dataType = typeof(SensorData); break;
                 case AquaflexDatabaseSensorType.SonTekVelocity: dataType = typeof(SensorData); break;
                 case AquaflexDatabaseSensorType.AirForce: dataType = typeof(SensorData); break;
-                default: dataType = dataType = typeof(SensorData); break;
+                default: dataType = typeof(SensorData); break;
             }
             return dataType;
         }

@@ -405,10 +405,8 @@ namespace Velsavel.Windows.Aquaflex
 
                 NETMdbTools.NETMdbValue mdbValue;
                 T info = (T)Activator.CreateInstance(type);
-                int ctr = 0;
                 while (!cancelToken.IsCancellationRequested && table.CursorNextItem())
                 {
-                    ctr++;
                     // Only the columns used within the condition shall be read first
                     if (classProperties.Length > 0)
                     {
