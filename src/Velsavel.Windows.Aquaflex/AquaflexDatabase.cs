@@ -110,20 +110,20 @@ namespace Velsavel.Windows.Aquaflex
                                 Type = AquaflexDbSensorTypeToDataType(sensortype, out tag).FullName,
                                 Uid = uid
                             };
-                            switch (aq7type)
+                            switch (sensortype)
                             {
-                                case 2:
+                                case AquaflexDatabaseSensorType.RaingaugeManual:
                                     profile.TypeOfSensor = "raingaugemanual";
                                     break;
-                                case 12:
-                                case 13:
-                                case 22:
-                                case 23:
+                                case AquaflexDatabaseSensorType.RainGaugeInput1:
+                                case AquaflexDatabaseSensorType.RainGaugeInput2:
+                                case AquaflexDatabaseSensorType.RainGaugeInput3:
+                                case AquaflexDatabaseSensorType.RainGaugeInput4:
                                     profile.TypeOfSensor = "raingauge";
                                     break;
 
-                                case 1415:
-                                case 1417:
+                                case AquaflexDatabaseSensorType.Hydrologger:
+                                case AquaflexDatabaseSensorType.PT12:
                                     profile.TypeOfSensor = "welldepth";
                                     break;
                             }
